@@ -29,7 +29,7 @@ namespace WindowsFormsApplication1
             try
             {
                 string site = "https://contoso.sharepoint.example/sites/site1/";
-                string access_token = SharePointContextUser.getAccessToken(site);
+                string access_token = SharePointOperstions.getAccessToken(site);
                 SharePointContextUser.Login(access_token);
             }
             catch (Exception ex)

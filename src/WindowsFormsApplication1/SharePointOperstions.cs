@@ -17,6 +17,7 @@ using System.Diagnostics;
 using System.Threading;
 using SharePointOnlineConnector;
 using Version = WindowsFormsApplication1.Beans.Version;
+using Oauth = SharePointPOC.Controllers.Oauth;
 
 namespace WindowsFormsApplication1
 {
@@ -222,7 +223,7 @@ namespace WindowsFormsApplication1
                 request.AddHeader("Authorization", "Bearer " + token);
                 IRestResponse response = client.Execute(request);
                 Logger.WriteStringLog("getUserFileCheckOut:Response" + response.Content);
-                Console.WriteLine(response);
+                Console.WriteLine(response.Content);
             }
             catch (Exception e)
             {
@@ -1119,6 +1120,11 @@ namespace WindowsFormsApplication1
         {
             try
             {
+                // The drive's root has no path under itself for fillJsonCustomPref to cut.
+                if (folderRelativepath.Trim('/') == "")
+                {
+                    return GetRootDetail(driveid, siteid, token, siteweburl, driveweburl);
+                }
                 Child child = getItem(folderRelativepath, siteid, token, driveid, siteweburl, driveweburl);
                 if (child.name != null)
                 {
@@ -1166,7 +1172,6 @@ namespace WindowsFormsApplication1
             string url = string.Format("/sites/{0}/lists/{1}/items/{2}/fields", siteid, listId, id);
             RestRequest request = new RestRequest(url, Method.PATCH);
             request = SharePointContextUser.AddHeaderValus(request, token);
-            request.AddBody(body);
             Logger.WriteStringLog("Request:" + url + request.Method + " ");
             request.AddParameter("application/json", body, ParameterType.RequestBody);
             IRestResponse response = SharePointContextUser.Login2(token).Execute(request);
@@ -1252,6 +1257,9 @@ namespace WindowsFormsApplication1
                     IRestResponse response = SharePointContextUser.Login(token).Execute(request);
                     Logger.WriteStringLog("getDriveChildren:Response" + response.Content);
                     var childrenJson = JsonConvert.DeserializeObject<Children>(response.Content);
+                    xmlWriter.WriteStartElement("folder");
+                    xmlWriter.WriteAttributeString("name", item.name);
+                    xmlWriter.WriteAttributeString("id", item.id);
 
                     if(item.isInitial == true)
                     {
@@ -1672,12 +1680,12 @@ namespace WindowsFormsApplication1
         }
         private static bool IsInsideFolder(string baseFolder, string candidate)
         {
-            // An empty base resolves to the root of the current drive. A trailing backslash is
+            // An empty base resolves to the root of the current drive. A trailing separator is
             // added so that "C:\dl" does not also match "C:\dl2".
             string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "\\" : baseFolder.Replace("/", "\\"));
-            if (!root.EndsWith("\\"))
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                root += "\\";
+                root += Path.DirectorySeparatorChar;
             }
             string full = Path.GetFullPath(candidate);
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);

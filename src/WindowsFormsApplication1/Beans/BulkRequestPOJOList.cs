@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class BulkRequestPOJOList
+    {
+        public BulkRequestPOJO[] requests { get; set; }
+    }
+}

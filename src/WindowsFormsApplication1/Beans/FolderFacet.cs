@@ -1,0 +1,6 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class FolderFacet
+    {
+    }
+}

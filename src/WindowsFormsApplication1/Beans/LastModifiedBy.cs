@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class LastModifiedBy
+    {
+        public UserDetail user { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class ListFields
+    {
+        public string LinkFilenameNoMenu { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class ListResponse
+    {
+        public ListDetailResponse[] value { get; set; }
+    }
+}

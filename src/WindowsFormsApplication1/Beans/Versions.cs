@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1.Beans
+{
+    public class Versions
+    {
+        public Version[] value { get; set; }
+    }
+}
