@@ -37,7 +37,7 @@ namespace WindowsFormsApplication1.Tests
         [Fact]
         public void DebugEntriesAreWrittenOnlyWhileOnAndErrorsWithTheirFields()
         {
-            string path = Path.Combine(Path.GetTempPath(), "sp-log-" + Guid.NewGuid().ToString("N")) + "\\log.txt";
+            string folder = Path.Combine(Path.GetTempPath(), "sp-log-" + Guid.NewGuid().ToString("N")), path = folder + "\\log.txt";
             string previousPath = Logger.strLogFilePath;
             bool previousDebug = Globals.isDebugLog;
             new Logger().LogFilePath = path;
@@ -68,6 +68,7 @@ namespace WindowsFormsApplication1.Tests
             {
                 Logger.strLogFilePath = previousPath;
                 Globals.isDebugLog = previousDebug;
+                Directory.Delete(folder, true);
             }
         }
 

@@ -103,6 +103,7 @@ namespace WindowsFormsApplication1.Tests
         public void Dispose()
         {
             Server.Stop();
+            Directory.Delete(Work, true);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SharePointOnlineConnector;
 using SharePointPOC.Controllers;
 using WindowsFormsApplication1.Beans;
 using Xunit;
@@ -97,6 +98,10 @@ namespace WindowsFormsApplication1.Tests
             {
                 f.Upload(f.LocalFile("paged" + i + ".txt", "page"), "paging");
             }
+            Globals.isDebugLog = true;
+            SharePointOperstions.getAllLists(f.Token, f.SiteId);
+            Globals.isDebugLog = false;
+            Assert.Contains("\"displayName\":\"Reports\"}", File.ReadAllText(Logger.strLogFilePath));
             string listId = SharePointOperstions.getDocumentListId(f.Token, f.SiteId);
             string printed = ServiceFixture.Console(() => SharePointOperstions.getAllDocumentFromAList(listId, f.Token, f.SiteId));
             for (int i = 0; i < 5; i++)
@@ -162,11 +167,14 @@ namespace WindowsFormsApplication1.Tests
             SharePointOperstions.addAnewFolder(f.DriveId, f.SiteId, "index/indexA/indexB", f.Token, ServiceFixture.SiteUrl, f.DriveUrl);
             SharePointOperstions.addAnewFolder(f.DriveId, f.SiteId, "index/indexC", f.Token, ServiceFixture.SiteUrl, f.DriveUrl);
             SharePointOperstions.getDriveChildren(f.DriveId, f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl);
+            SharePointOperstions.getDriveChildren(f.DriveId, f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl);
 
             XElement index = XDocument.Load(Globals.filename).Descendants("folder").Single(e => (string)e.Attribute("name") == "index");
             Assert.Equal(new[] { "indexA", "indexB", "indexC" }, index.Descendants("folder").Select(e => (string)e.Attribute("name")).OrderBy(n => n));
             Assert.Equal("indexA", (string)index.Descendants("folder").Single(e => (string)e.Attribute("name") == "indexB").Parent.Attribute("name"));
             Assert.Equal(f.Item("index/indexA").id, SharePointOperstions.getFolderIdFromName("indexA"));
+            string indexId = f.Item("index").id;
+            Assert.Equal(2, ClientContextStatic.folders.Single(entry => entry.Key.id == indexId).Value.Count);
         }
 
         [Fact]
