@@ -44,8 +44,7 @@ namespace GraphStub
         private readonly Dictionary<string, string[]> codes = new Dictionary<string, string[]>();
         private readonly HashSet<string> refreshTokens = new HashSet<string>();
         private readonly HashSet<string> accessTokens = new HashSet<string>();
-        private readonly Dictionary<string, DriveItem> sessionItems = new Dictionary<string, DriveItem>();
-        private readonly Dictionary<string, MemoryStream> sessionBytes = new Dictionary<string, MemoryStream>();
+        private readonly Dictionary<string, Tuple<DriveItem, MemoryStream>> sessions = new Dictionary<string, Tuple<DriveItem, MemoryStream>>();
 
         public readonly string BaseUrl;
 
@@ -381,8 +380,7 @@ namespace GraphStub
             if (rest == "/createUploadSession" && method == "POST")
             {
                 string session = Guid.NewGuid().ToString("N");
-                sessionItems[session] = item;
-                sessionBytes[session] = new MemoryStream();
+                sessions[session] = Tuple.Create(item, new MemoryStream());
                 return Ok(new JObject { ["uploadUrl"] = BaseUrl + "/upload/" + session, ["expirationDateTime"] = DateTime.UtcNow.AddHours(1).ToString("o") });
             }
             if (rest == "/checkout" && method == "POST")
@@ -423,11 +421,12 @@ namespace GraphStub
 
         private StubResponse UploadRange(string session, string contentRange, byte[] body)
         {
-            MemoryStream received;
-            if (!sessionBytes.TryGetValue(session, out received))
+            Tuple<DriveItem, MemoryStream> upload;
+            if (!sessions.TryGetValue(session, out upload))
             {
                 return NotFound();
             }
+            MemoryStream received = upload.Item2;
             Match m = Regex.Match(contentRange ?? "", @"^bytes (\d+)-(\d+)/(\d+)$");
             if (!m.Success || long.Parse(m.Groups[1].Value) != received.Length || long.Parse(m.Groups[2].Value) - received.Length + 1 != body.Length)
             {
@@ -438,11 +437,9 @@ namespace GraphStub
             {
                 return new StubResponse { Status = 202, Json = new JObject { ["nextExpectedRanges"] = new JArray(received.Length + "-") } };
             }
-            DriveItem item = sessionItems[session];
-            sessionItems.Remove(session);
-            sessionBytes.Remove(session);
-            Upload(item, received.ToArray());
-            return new StubResponse { Status = 201, Json = ItemJson(item) };
+            sessions.Remove(session);
+            Upload(upload.Item1, received.ToArray());
+            return new StubResponse { Status = 201, Json = ItemJson(upload.Item1) };
         }
 
         private StubResponse Batch(string version, byte[] body)

@@ -21,9 +21,9 @@ namespace WindowsFormsApplication1.Tests
             f = fixture;
         }
 
-        private string Folder(string json, string name)
+        private JObject Folder(string json, string name)
         {
-            return JObject.Parse(json)["Value"].First(c => (string)c["name"] == name).ToString();
+            return (JObject)JObject.Parse(json)["Value"].First(c => (string)c["name"] == name);
         }
 
         private string Start(string home, string tokenUrl)
@@ -140,10 +140,10 @@ namespace WindowsFormsApplication1.Tests
             SharePointOperstions.uploadSimpleFile(Path.GetDirectoryName(Path.GetDirectoryName(local)), Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(local))), "", f.DriveId, f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl);
             Assert.True(SharePointOperstions.checkOut(f.DriveId, f.SiteId, "browse/f16.txt", f.Token, ServiceFixture.SiteUrl, f.DriveUrl));
 
-            JObject root = JObject.Parse(Folder(SharePointOperstions.getRootChildren(f.DriveId, f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl), "browse"));
+            JObject root = Folder(SharePointOperstions.getRootChildren(f.DriveId, f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl), "browse");
             Assert.Equal("FOLDER", (string)root["contentType"]);
             string listing = SharePointOperstions.getChildrenById((string)root["id"], f.SiteId, f.Token, f.DriveId, ServiceFixture.SiteUrl, f.DriveUrl);
-            JObject held = JObject.Parse(Folder(listing, "f16.txt")), free = JObject.Parse(Folder(listing, "f1.txt"));
+            JObject held = Folder(listing, "f16.txt"), free = Folder(listing, "f1.txt");
             Assert.True((bool)held["isCheckedOut"]);
             Assert.Equal("user-7", (string)held["isCheckedOutByUserId"]);
             Assert.Equal("2.0", (string)held["lastVersion"]["id"]);
@@ -151,7 +151,7 @@ namespace WindowsFormsApplication1.Tests
             Assert.False((bool)free["isCheckedOut"]);
             Assert.Equal(".TXT", (string)free["contentType"]);
             Assert.Equal("\\browse", (string)free["folderPath"]);
-            Assert.False((bool)JObject.Parse(Folder(listing, "inner"))["isFile"]);
+            Assert.False((bool)Folder(listing, "inner")["isFile"]);
 
             Child file = f.Item("/browse/f16.txt");
             Assert.True(file.isCheckedOut);

@@ -20,9 +20,9 @@ namespace SharePointPOC.Controllers
         public static string SHAREPOINTSITEAPILISTITEMS = "/sites/{0}/lists/{1}/items?expand=fields";
         public static string SHAREPOINTSITEAPIDRIVES = "/sites/{0}/drives";
         public static string SHAREPOINTSITEAPIDRIVESROOTCHILDREN = "/sites/{0}/drives/{1}/root/children";
-        public static string CreateFolderRoot = "/sites/{0}/drives/{1}/root/children";
+        public static string CreateFolderRoot = SHAREPOINTSITEAPIDRIVESROOTCHILDREN;
         public static string SHAREPOINTSITEAPIDRIVESROOTITEM = "/sites/{0}/drives/{2}/items/{1}/children";
-        public static string CreateFolder = "/sites/{0}/drives/{2}/items/{1}/children";
+        public static string CreateFolder = SHAREPOINTSITEAPIDRIVESROOTITEM;
         public static string SHAREPOINTSITEAPIDRIVESROOTDETAIL = "/sites/{0}/drives/{1}/root";
         public static string isCheckOutURL = "/sites/{0}/drives/{2}/items/{1}?$select=publication";
         public static string GetItem = "/sites/{0}/drives/{2}/root:/{1}";
