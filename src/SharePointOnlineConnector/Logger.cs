@@ -26,10 +26,12 @@ namespace SharePointOnlineConnector
                     string sLog = "ErrorSample";
 
                     if (!EventLog.SourceExists(sLog))
-                        EventLog.CreateEventSource(objException.Message, sLog);
-                    EventLog ELog = new EventLog();
-                    ELog.Source = sLog;
-                    ELog.WriteEntry(objException.Message, EventLogEntryType.Error);
+                        EventLog.CreateEventSource(sLog, "Application");
+                    using (EventLog ELog = new EventLog())
+                    {
+                        ELog.Source = sLog;
+                        ELog.WriteEntry(objException.Message, EventLogEntryType.Error);
+                    }
                 }
 
                 else                    // On function call
@@ -117,7 +119,8 @@ namespace SharePointOnlineConnector
             catch (Exception ex)
             {
                 // This means exception encountered while creating or writing to a text file
-
+                if (sw != null)
+                    sw.Close();
                 bReturnValue = false;
             }
 
@@ -177,7 +180,8 @@ namespace SharePointOnlineConnector
             catch (Exception ex)
             {
                 // This means exception encountered while creating or writing to a text file
-
+                if (sw != null)
+                    sw.Close();
                 bReturnValue = false;
             }
 

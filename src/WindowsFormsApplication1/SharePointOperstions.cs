@@ -1037,8 +1037,7 @@ namespace WindowsFormsApplication1
             // is trimmed to the number of checked-out files found at the end.
             itemsToAdd = new Child[100];
             int count = 0;
-            Child item = getItem(folderRelativepath, siteid, token, driveid, siteweburl, driveweburl);
-            item = fillJsonCustomPref(item, siteid, token, true, driveid, siteweburl, driveweburl);
+            Child item = GetItemId(driveid, folderRelativepath, siteid, token, siteweburl, driveweburl);
             items.Push(item);
             while (items.Count > 0)
             {
@@ -1166,9 +1165,7 @@ namespace WindowsFormsApplication1
         public static void updateListIemFMDependant(string siteid, string token, string data, string id, string siteweburl, string driveweburl)
         {
             string listId = getDocumentListId(token, siteid);
-            // The value is put into the JSON text without escaping, so the data must not contain
-            // quotes.
-            string body = "{" + "\"fmDependents\"" + ": " + "\"" + data + "\"" + "}";
+            string body = "{" + "\"fmDependents\"" + ": " + JsonConvert.ToString(data) + "}";
             string url = string.Format("/sites/{0}/lists/{1}/items/{2}/fields", siteid, listId, id);
             RestRequest request = new RestRequest(url, Method.PATCH);
             request = SharePointContextUser.AddHeaderValus(request, token);
@@ -1415,10 +1412,9 @@ namespace WindowsFormsApplication1
                 string n = Path.GetFileName(path);
                 
                 string u = pathToUpload;
-                // When the target path does not already contain the file name, the name is
-                // appended to form the item path. The check is a substring match, not an exact
-                // path match.
-                if (!pathToUpload.Contains(n))
+                // When the target path does not already end with the file name, the name is
+                // appended to form the item path.
+                if (Path.GetFileName(pathToUpload) != n)
                 {
                     u = pathToUpload + "/" + Path.GetFileName(path);
                 }
@@ -1764,9 +1760,7 @@ namespace WindowsFormsApplication1
                     RestRequest request = new RestRequest(url, Method.POST);
                     request = SharePointContextUser.AddHeaderValus(request, token);
                     Logger.WriteStringLog("Request:" + url + request.Method + " ");
-                    // The comment is inserted into the JSON text as is. A quote or backslash in it
-                    // would change the body's structure, so callers must pass plain text.
-                    string body = "{ " + "\"comment\"" + ":" + " \"" + comment + "\"" + "}";
+                    string body = "{ " + "\"comment\"" + ":" + " " + JsonConvert.ToString(comment) + "}";
                     request.AddParameter("application/json", body, ParameterType.RequestBody);
                     IRestResponse response = SharePointContextUser.Login2(token).Execute(request);
                     Logger.WriteStringLog("checkIn:Response" + response.Content);
@@ -1995,7 +1989,8 @@ namespace WindowsFormsApplication1
                             int actualIndex = int.Parse(finalResponseAsList[i].id);
                             actualIndex--;
 
-                            var versionString = finalResponseAsList[i].body["value"].ToString();
+                            // A folder's versions request answers with an error body that has no value.
+                            var versionString = finalResponseAsList[i].body["value"]?.ToString();
                             Versions versions = new Versions();
 
                 // Both an empty string and a literal "[]" mean the item has no versions, so it

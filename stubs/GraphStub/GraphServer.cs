@@ -373,7 +373,7 @@ namespace GraphStub
                 file.AddVersion(body);
                 return new StubResponse { Status = 201, Json = ItemJson(file) };
             }
-            if (item.IsFolder && rest != "/versions")
+            if (item.IsFolder)
             {
                 return Error(400, "invalidRequest", "The item is a folder.");
             }

@@ -63,6 +63,9 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Contains("Error        : broken thing", log);
                 Assert.Contains("Stack Trace    : at WindowsFormsApplication1.Tests.HelperTests", log);
                 Assert.False(Logger.ErrorRoutine(new Exception("never thrown")));
+                Assert.True(Logger.WriteStringLog("after an unwritten error"));
+                Assert.False(Logger.WriteStringLog(null));
+                Assert.True(Logger.WriteStringLog("after an unwritten entry"));
             }
             finally
             {

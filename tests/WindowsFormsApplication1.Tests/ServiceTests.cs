@@ -187,6 +187,8 @@ namespace WindowsFormsApplication1.Tests
             JArray found = (JArray)JObject.Parse(SharePointOperstions.GetCheckoutFilesInAFolder(f.DriveId, "co", f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl))["Value"];
             Assert.Equal("deep.txt", (string)found.Single()["name"]);
             Assert.Equal("user-7", (string)found.Single()["isCheckedOutByUserId"]);
+            JArray whole = (JArray)JObject.Parse(SharePointOperstions.GetCheckoutFilesInAFolder(f.DriveId, "/", f.SiteId, f.Token, ServiceFixture.SiteUrl, f.DriveUrl))["Value"];
+            Assert.Contains("deep.txt", whole.Select(c => (string)c["name"]));
         }
 
         [Fact]
