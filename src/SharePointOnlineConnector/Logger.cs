@@ -93,7 +93,6 @@ namespace SharePointOnlineConnector
         private static bool WriteErrorLog(string strPathName, Exception objException)
         {
             bool bReturnValue = false;
-            string sError = string.Empty;
 
             try
             {
@@ -102,13 +101,13 @@ namespace SharePointOnlineConnector
 
                 // Source, TargetSite and StackTrace are null for an exception that was never
                 // thrown. The entry is then not written and false is returned.
-                sw.WriteLine("Source        : " + objException.Source.ToString().Trim());
-                sw.WriteLine("Method        : " + objException.TargetSite.Name.ToString());
+                sw.WriteLine("Source        : " + objException.Source.Trim());
+                sw.WriteLine("Method        : " + objException.TargetSite.Name);
                 sw.WriteLine("Date        : " + DateTime.Now.ToShortDateString());
                 sw.WriteLine("Time        : " + DateTime.Now.ToLongTimeString());
-                sw.WriteLine("Computer    : " + Dns.GetHostName().ToString());
-                sw.WriteLine("Error        : " + objException.Message.ToString().Trim());
-                sw.WriteLine("Stack Trace    : " + objException.StackTrace.ToString().Trim());
+                sw.WriteLine("Computer    : " + Dns.GetHostName());
+                sw.WriteLine("Error        : " + objException.Message.Trim());
+                sw.WriteLine("Stack Trace    : " + objException.StackTrace.Trim());
                 sw.WriteLine("^^-------------------------------------------------------------------^^");
 
                 sw.Flush();
@@ -128,10 +127,9 @@ namespace SharePointOnlineConnector
         } //End WriteErrorLog
 
         /// <summary>
-        /// Writes only when Globals.isDebugLog is true. The parameter is plain message text. A null
-        /// message ends in false.
+        /// Writes only when Globals.isDebugLog is true. A null message ends in false.
         /// </summary>
-        public static bool WriteStringLog(string objException)
+        public static bool WriteStringLog(string strMessage)
         {
             if (Globals.isDebugLog == false)
             {
@@ -160,16 +158,15 @@ namespace SharePointOnlineConnector
 
 
             bool bReturnValue = false;
-            string sError = string.Empty;
 
             try
             {
                 sw = new StreamWriter(strPathName, true);
 
-                sw.WriteLine("Source        : " + objException.Trim());
+                sw.WriteLine("Source        : " + strMessage.Trim());
                 sw.WriteLine("Date        : " + DateTime.Now.ToShortDateString());
                 sw.WriteLine("Time        : " + DateTime.Now.ToLongTimeString());
-                sw.WriteLine("Computer    : " + Dns.GetHostName().ToString());
+                sw.WriteLine("Computer    : " + Dns.GetHostName());
                 sw.WriteLine("^^-------------------------------------------------------------------^^");
 
                 sw.Flush();
