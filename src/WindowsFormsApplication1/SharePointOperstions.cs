@@ -73,9 +73,6 @@ namespace WindowsFormsApplication1
             try
             {
                 Uri myUri = new Uri(site);
-                string scheme = myUri.Scheme;    // "http"
-                string host = myUri.DnsSafeHost; // "www.contoso.com"
-                int port = myUri.Port;           // 80
                 string path = myUri.LocalPath; // "/Photos/index.htm"
                 return path;
             }
@@ -138,12 +135,9 @@ namespace WindowsFormsApplication1
             try
             {
                 Uri myUri = new Uri(site);
-                string scheme = myUri.Scheme;    // "http"
                 string host = myUri.DnsSafeHost; // "www.contoso.com"
-                int port = myUri.Port;           // 80
                 string path = myUri.LocalPath; // "/Photos/index.htm"
                 Logger.WriteStringLog("tokenSiteRoot:Complete Path " + path);
-                string host_ = scheme + "://" + host;
                 Logger.WriteStringLog("SiteRoot:");
                 // The site is addressed by host name and server-relative path in the "host:path"
                 // form, for example "/sites/h.example:/sites/team".
@@ -299,7 +293,6 @@ namespace WindowsFormsApplication1
                         // token, instead of following the full next link.
                         if (response.Content.Contains("odata.nextLink"))
                         {
-                            nextToken = null;
                             nextToken = readResponseforNextLink(response.Content);
                             if (nextToken != null && nextToken != "")
                             {
@@ -496,8 +489,7 @@ namespace WindowsFormsApplication1
             if (json.folder != null)
             {
 
-                string host = driveweburl;
-                string serverrelativeUrl = json.webUrl.Replace(host, "");
+                string serverrelativeUrl = json.webUrl.Replace(driveweburl, "");
                 serverrelativeUrl = serverrelativeUrl.Replace("//", "/");
                 // This assumes the remainder is not empty. If webUrl equals the drive URL, the
                 // result is an empty string and Substring(1, -1) throws.
@@ -529,8 +521,7 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                string host = driveweburl;
-                string serverrelativeUrl = json.webUrl.Replace(host, "");
+                string serverrelativeUrl = json.webUrl.Replace(driveweburl, "");
                 serverrelativeUrl = serverrelativeUrl.Replace("//", "/");
                 serverrelativeUrl = serverrelativeUrl.Substring(1, serverrelativeUrl.Length - 1);
                 json.serverRelativeURL = serverrelativeUrl;
@@ -746,8 +737,7 @@ namespace WindowsFormsApplication1
 
                         for (int j = 0; json.responses != null && j < json.responses.Length; j++)
                         {
-                            var responseitem = json.responses[j];
-                            finalResponseAsList.Add(responseitem);
+                            finalResponseAsList.Add(json.responses[j]);
 
 
                         }
@@ -1032,10 +1022,9 @@ namespace WindowsFormsApplication1
         public static string WalkDirectoryTreeCheckout(string driveid, string folderRelativepath, string siteid, string token, string siteweburl, string driveweburl)
         {
             Stack<Child> items = new Stack<Child>();
-            Child[] itemsToAdd = null;
             // The result array starts at 100 slots and grows by each listing's size plus two. It
             // is trimmed to the number of checked-out files found at the end.
-            itemsToAdd = new Child[100];
+            Child[] itemsToAdd = new Child[100];
             int count = 0;
             Child item = GetItemId(driveid, folderRelativepath, siteid, token, siteweburl, driveweburl);
             items.Push(item);
@@ -1156,9 +1145,7 @@ namespace WindowsFormsApplication1
 
                 dynamic item = serializer.DeserializeObject(response.Content);
 
-                string downloadUrl = item["@microsoft.graph.downloadUrl"];
-
-                json.downloadUrl = downloadUrl;
+                json.downloadUrl = item["@microsoft.graph.downloadUrl"];
             }
             return json;
         }
@@ -1195,7 +1182,7 @@ namespace WindowsFormsApplication1
         public static UserDetail getCurrentUser(string token)
         {
             Logger.WriteStringLog("getCurrentUser:");
-            string url = string.Format("/me");
+            string url = "/me";
             RestRequest request = new RestRequest(url, Method.GET);
             request = SharePointContextUser.AddHeaderValus(request, token);
             Logger.WriteStringLog("Request:" + url + request.Method + " ");
@@ -1212,7 +1199,6 @@ namespace WindowsFormsApplication1
            userDetail.displayName = item["displayName"];
             userDetail.id = item["id"];
             userDetail.email = item["userPrincipalName"];
-            Utils.ToJsonString(userDetail);
             return userDetail;
         }
 
@@ -1938,7 +1924,6 @@ namespace WindowsFormsApplication1
 
 
                     //Multithreded approach
-                    int noofthreads = finalchunks.Count;
                     List<Thread> threads = new List<Thread>();
                     List<BulkResponsePOJOList> responses = new List<BulkResponsePOJOList>();
                     foreach(BulkRequestPOJO[] chunks in finalchunks)
@@ -1973,8 +1958,7 @@ namespace WindowsFormsApplication1
                     {
                         for (int j = 0; response != null && response.responses != null && j < response.responses.Length; j++)
                         {
-                            var responseitem = response.responses[j];
-                            finalResponseAsList.Add(responseitem);
+                            finalResponseAsList.Add(response.responses[j]);
 
 
                         }
@@ -2038,8 +2022,7 @@ namespace WindowsFormsApplication1
                 IRestResponse response = SharePointContextUser.Login2(token).Execute(request1);
                 Logger.WriteStringLog("getVersionHistory:Response" + response.Content);
                 // This fetches only the first page of versions returned by the service.
-                var publish = JsonConvert.DeserializeObject<Versions>(response.Content);
-                return publish;
+                return JsonConvert.DeserializeObject<Versions>(response.Content);
 
             }
             return null;
