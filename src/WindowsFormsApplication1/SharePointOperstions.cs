@@ -91,15 +91,15 @@ namespace WindowsFormsApplication1
         {
             if (finalArray != null && finalArray.Length != 0)
             {
-                for (int co = 0; co < allIntermediatePath.Count; co++)
+                for (int pathIndex = 0; pathIndex < allIntermediatePath.Count; pathIndex++)
                 {
-                    for (int cc = 0; cc < finalArray.Length; cc++)
+                    for (int siteIndex = 0; siteIndex < finalArray.Length; siteIndex++)
                     {
-                        string webUrl = finalArray[cc].webUrl;
-                        if (getPathOfAURI(webUrl).Equals(allIntermediatePath.ElementAt(co)))
+                        string webUrl = finalArray[siteIndex].webUrl;
+                        if (getPathOfAURI(webUrl).Equals(allIntermediatePath.ElementAt(pathIndex)))
                         {
                             Logger.WriteStringLog("tokenSiteRoot:Stopping At " + webUrl);
-                            return finalArray[cc].id;
+                            return finalArray[siteIndex].id;
                         }
                     }
                 }
@@ -807,13 +807,13 @@ namespace WindowsFormsApplication1
         {
             try
             {
-                string url5 = string.Format(Globals.isCheckOutURL, siteid, itemid, driveid);
-                RestRequest request3 = new RestRequest(url5, Method.GET);
-                request3 = SharePointContextUser.AddHeaderValus(request3, token);
-                Logger.WriteStringLog("Request:" + url5 + request3.Method + " ");
-                IRestResponse response1 = SharePointContextUser.Login(token).Execute(request3);
-                Logger.WriteStringLog("checkIfFileIsCheckedOut:Response" + response1.Content);
-                var checkOutPOJO = JsonConvert.DeserializeObject<PublicationBean>(response1.Content);
+                string url = string.Format(Globals.isCheckOutURL, siteid, itemid, driveid);
+                RestRequest request = new RestRequest(url, Method.GET);
+                request = SharePointContextUser.AddHeaderValus(request, token);
+                Logger.WriteStringLog("Request:" + url + request.Method + " ");
+                IRestResponse response = SharePointContextUser.Login(token).Execute(request);
+                Logger.WriteStringLog("checkIfFileIsCheckedOut:Response" + response.Content);
+                var checkOutPOJO = JsonConvert.DeserializeObject<PublicationBean>(response.Content);
                 if (checkOutPOJO == null)
                 {
                     return new Publication { level = "", versionId = "" };
@@ -880,8 +880,8 @@ namespace WindowsFormsApplication1
                     // then "/a/b/", then "/a/b/c", and each existing level is skipped.
                     for (int i = 0; folders.Length != 0 && i < folders.Length; i++)
                     {
-                        string curretnFolder = folders[i];
-                        prefix += curretnFolder;
+                        string currentFolder = folders[i];
+                        prefix += currentFolder;
                         Logger.WriteStringLog("addAnewFolder current path :" + prefix + " ");
                         Child detailroot;
                         if (prefix == "/")
@@ -917,13 +917,13 @@ namespace WindowsFormsApplication1
                         // The parent is found from the current prefix's directory part, so each
                         // new folder is created inside the one resolved or made in the previous
                         // step.
-                        Child parentId = GetParentDetail(driveid, siteid, prefix, token, siteweburl, driveweburl);
-                        string url = string.Format(Globals.CreateFolder, siteid, parentId.id, driveid);
+                        Child parent = GetParentDetail(driveid, siteid, prefix, token, siteweburl, driveweburl);
+                        string url = string.Format(Globals.CreateFolder, siteid, parent.id, driveid);
                         RestRequest request = new RestRequest(url, Method.POST);
                         request = SharePointContextUser.AddHeaderValus(request, token);
                         Logger.WriteStringLog("addAnewFolder Request:" + url + request.Method + " ");
                         request.RequestFormat = DataFormat.Json;
-                        string body = "{ " + "\"name\":" + " \"" + curretnFolder + "\"" + ",  " + "\"folder\":" + " { }, " + "\"@microsoft.graph.conflictBehavior\": \"rename\"" + "}";
+                        string body = "{ " + "\"name\":" + " \"" + currentFolder + "\"" + ",  " + "\"folder\":" + " { }, " + "\"@microsoft.graph.conflictBehavior\": \"rename\"" + "}";
                         request.AddParameter("application/json", body, ParameterType.RequestBody);
                         IRestResponse response = SharePointContextUser.Login(token).Execute(request);
                         Logger.WriteStringLog("addAnewFolder:Response" + response.Content);
@@ -950,9 +950,9 @@ namespace WindowsFormsApplication1
                 // The full path is looked up again rather than reusing the last response, so the
                 // same result comes back whether the folder was created here, created in the
                 // single-segment branch, or already existed.
-                Child allchildren = getItem(folderRelativepath, siteid, token, driveid, siteweburl, driveweburl);
-                Logger.WriteStringLog("addAnewFolder:returning folder id" + allchildren.id + "  " + allchildren.serverRelativeURL);
-                return allchildren;
+                Child folder = getItem(folderRelativepath, siteid, token, driveid, siteweburl, driveweburl);
+                Logger.WriteStringLog("addAnewFolder:returning folder id" + folder.id + "  " + folder.serverRelativeURL);
+                return folder;
             }
             catch (Exception e)
             {
@@ -963,7 +963,7 @@ namespace WindowsFormsApplication1
         }
         public static Child GetRootDetail(string driveid, string siteid, string token, string siteweburl, string driveweburl)
         {
-            Child allchildren = null;
+            Child root = null;
             try
             {
                 string url = string.Format(Globals.SHAREPOINTSITEAPIDRIVESROOTDETAIL, siteid, driveid);
@@ -972,22 +972,22 @@ namespace WindowsFormsApplication1
                 Logger.WriteStringLog("Request:" + url + request.Method + " ");
                 IRestResponse response = SharePointContextUser.Login(token).Execute(request);
                 Logger.WriteStringLog("GetRootDetail:Response" + response.Content);
-                allchildren = JsonConvert.DeserializeObject<Child>(response.Content);
+                root = JsonConvert.DeserializeObject<Child>(response.Content);
                 //Default
-                if (allchildren != null)
+                if (root != null)
                 {
-                    allchildren.isFile = false;
-                    allchildren.contentType = "FOLDER";
-                    Publication publication = SharePointOperstions.checkIfFileIsCheckedOut(allchildren.id, siteid, token, driveid, siteweburl, driveweburl);
+                    root.isFile = false;
+                    root.contentType = "FOLDER";
+                    Publication publication = SharePointOperstions.checkIfFileIsCheckedOut(root.id, siteid, token, driveid, siteweburl, driveweburl);
 
                     if (publication != null && publication.level == "checkout")
                     {
-                        allchildren.isCheckedOut = true;
-                        allchildren.CheckedOutVersion = publication.versionId;
+                        root.isCheckedOut = true;
+                        root.CheckedOutVersion = publication.versionId;
                     }
                     else
                     {
-                        allchildren.isCheckedOut = false;
+                        root.isCheckedOut = false;
                     }
                 }
             }
@@ -996,7 +996,7 @@ namespace WindowsFormsApplication1
                 Logger.ErrorRoutine(e);
                 Console.WriteLine(e.Message);
             }
-            return allchildren;
+            return root;
         }
 
 
@@ -1382,29 +1382,29 @@ namespace WindowsFormsApplication1
                 Logger.WriteStringLog("uploadSimpleFileImpl:" + path + " " + dirrelativepath + " " + siteid + " " + driveid + " " + siteid + " " + pathToUpload);
 
                 string actualPath;
-                Child folderid = GetItemId(driveid, dirrelativepath, siteid, token, siteweburl, driveweburl);
+                Child folder = GetItemId(driveid, dirrelativepath, siteid, token, siteweburl, driveweburl);
                 // A missing parent has a null name in the lookup result, which makes the whole
                 // folder path be created first.
-                if (folderid.name == null)
+                if (folder.name == null)
                 {
                     Logger.WriteStringLog("uploadSimpleFileImpl:parent id is null add new folder");
-                    folderid = addAnewFolder(driveid, siteid, dirrelativepath, token, siteweburl, driveweburl);
+                    folder = addAnewFolder(driveid, siteid, dirrelativepath, token, siteweburl, driveweburl);
                     actualPath = dirrelativepath;
-                    Logger.WriteStringLog("uploadSimpleFileImpl:" + path + " " + folderid.id + " " + siteid + " " + driveid + " " + siteid + " " + actualPath + " " + dirrelativepath);
+                    Logger.WriteStringLog("uploadSimpleFileImpl:" + path + " " + folder.id + " " + siteid + " " + driveid + " " + siteid + " " + actualPath + " " + dirrelativepath);
                 }
 
 
-                FileInfo _fileInfo = new FileInfo(path);
-                string n = Path.GetFileName(path);
+                FileInfo fileInfo = new FileInfo(path);
+                string fileName = Path.GetFileName(path);
                 
-                string u = pathToUpload;
+                string itemPath = pathToUpload;
                 // When the target path does not already end with the file name, the name is
                 // appended to form the item path.
-                if (Path.GetFileName(pathToUpload) != n)
+                if (Path.GetFileName(pathToUpload) != fileName)
                 {
-                    u = pathToUpload + "/" + Path.GetFileName(path);
+                    itemPath = pathToUpload + "/" + Path.GetFileName(path);
                 }
-                Child fil = GetItemId(driveid, u, siteid, token, siteweburl, driveweburl);
+                Child fil = GetItemId(driveid, itemPath, siteid, token, siteweburl, driveweburl);
 
 
 
@@ -1414,9 +1414,9 @@ namespace WindowsFormsApplication1
                 // id.
                 if (fil.id == null)
                 {
-                    string requestpath = string.Format("/sites/{0}/drives/{3}/items/{1}:/{2}:/content", siteid, folderid.id, _fileInfo.Name.Trim(),driveid);
+                    string requestpath = string.Format("/sites/{0}/drives/{3}/items/{1}:/{2}:/content", siteid, folder.id, fileInfo.Name.Trim(),driveid);
                     RestRequest request = new RestRequest(requestpath, Method.PUT);
-                    Logger.WriteStringLog("uploadSimpleFileImpl adding new file:" + path + " " + folderid.id + " " + siteid + " " + driveid + " " + siteid + "  " + dirrelativepath);
+                    Logger.WriteStringLog("uploadSimpleFileImpl adding new file:" + path + " " + folder.id + " " + siteid + " " + driveid + " " + siteid + "  " + dirrelativepath);
                     request = SharePointContextUser.AddHeaderValus(request, token);
                     Logger.WriteStringLog("Request:" + requestpath + request.Method + " ");
                     IRestResponse response = SharePointContextUser.Login(token).Execute(request);
@@ -1425,7 +1425,7 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    fil = GetItemId(driveid, u, siteid, token, siteweburl, driveweburl);
+                    fil = GetItemId(driveid, itemPath, siteid, token, siteweburl, driveweburl);
                     Logger.WriteStringLog("uploadSimpleFileImpl gettng item id");
                 }
                 Logger.WriteStringLog("uploadSimpleFileImpl:" + path + " " + fil.id + " " + siteid + " " + driveid + " " + siteid + " ");
@@ -1444,15 +1444,15 @@ namespace WindowsFormsApplication1
         {
             try
             {
-                Child fileId = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
+                Child file = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
                 Versions versions = getVersionHistory(driveid, siteid, path, token, siteweburl, driveweburl);
-                if (fileId != null && versions != null && versions.value != null && versions.value.Length > 1)
+                if (file != null && versions != null && versions.value != null && versions.value.Length > 1)
                 {
                     // Index 1 is the version before the newest one, because index 0 is the current
                     // version. That is why at least two versions are required.
                     Version versionToRestoreFrom = versions.value[1];
 
-                    string url = string.Format("/sites/{0}/drives/{3}/items/{1}/versions/{2}/restoreVersion", siteid, fileId.id, versionToRestoreFrom.id, driveid);
+                    string url = string.Format("/sites/{0}/drives/{3}/items/{1}/versions/{2}/restoreVersion", siteid, file.id, versionToRestoreFrom.id, driveid);
                     RestRequest request = new RestRequest(url, Method.POST);
                     Logger.WriteStringLog("Request:" + url + request.Method + " ");
                     request = SharePointContextUser.AddHeaderValus(request, token);
@@ -1490,15 +1490,15 @@ namespace WindowsFormsApplication1
         }
         public static Child uploadFolder(string path, string pathToUpload, string driveid, string siteid, string token, string siteweburl, string driveweburl)
         {
-            Child folderid = GetItemId(driveid, pathToUpload, siteid, token, siteweburl, driveweburl);
+            Child folder = GetItemId(driveid, pathToUpload, siteid, token, siteweburl, driveweburl);
             // A non-file result, including a missing item with default fields, leads to
             // addAnewFolder, which creates any missing levels and returns the existing folder
             // otherwise.
-            if (folderid.isFile == false)
+            if (folder.isFile == false)
             {
-                folderid = addAnewFolder(driveid, siteid, pathToUpload, token, siteweburl, driveweburl);
+                folder = addAnewFolder(driveid, siteid, pathToUpload, token, siteweburl, driveweburl);
             }
-            return folderid;
+            return folder;
         }
         public static string GetRelativePath(string filespec, string folder)
         {
@@ -1557,10 +1557,10 @@ namespace WindowsFormsApplication1
 
 
 
-                string[] fileInfo = null;
+                string[] files = null;
                 try
                 {
-                    fileInfo = System.IO.Directory.GetFiles(currentDir);
+                    files = System.IO.Directory.GetFiles(currentDir);
                 }
 
                 catch (Exception e)
@@ -1568,23 +1568,23 @@ namespace WindowsFormsApplication1
                     Logger.ErrorRoutine(e);
                     Console.WriteLine(e.Message);
                 }
-                // If GetFiles failed, fileInfo is null and this foreach throws, which ends the
+                // If GetFiles failed, files is null and this foreach throws, which ends the
                 // walk. The same applies to subDirs further below.
-                foreach (string file in fileInfo)
+                foreach (string file in files)
                 {
                     try
                     {
-                        var fileInfo_ = new FileInfo(file);
+                        var fileInfo = new FileInfo(file);
 
-                        string parent = Path.GetDirectoryName(fileInfo_.FullName);
+                        string parent = Path.GetDirectoryName(fileInfo.FullName);
                         string actualPath = pathToUpload + "/" + GetRelativePath(parent, basePath);
 
-                        string prefix = GetRelativePath(fileInfo_.FullName, basePath);
+                        string prefix = GetRelativePath(fileInfo.FullName, basePath);
                         prefix = prefix.Replace("\\", "/");
                         prefix = pathToUpload + "/" + prefix;
                         GetItemId(driveid, prefix, siteid, token, siteweburl, driveweburl);
-                        Logger.WriteStringLog("WalkDirectoryTree:" + fileInfo_.FullName + " " + prefix + " " + driveid + " " + siteid + " " + actualPath + " " + basePath);
-                        uploadSimpleFileImpl(fileInfo_.FullName, prefix, driveid, siteid, token, actualPath, siteweburl, driveweburl);
+                        Logger.WriteStringLog("WalkDirectoryTree:" + fileInfo.FullName + " " + prefix + " " + driveid + " " + siteid + " " + actualPath + " " + basePath);
+                        uploadSimpleFileImpl(fileInfo.FullName, prefix, driveid, siteid, token, actualPath, siteweburl, driveweburl);
 
                     }
                     catch (Exception e)
@@ -1695,18 +1695,18 @@ namespace WindowsFormsApplication1
             {
                 Logger.WriteStringLog("deleteAFile:" + driveid + " " + path);
                  
-                    Child parentid = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
-                // parentid is dereferenced here before the null check below, so a null lookup
+                    Child item = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
+                // item is dereferenced here before the null check below, so a null lookup
                 // result throws and is caught.
-                Logger.WriteStringLog("deleteAFile:" + driveid + " " + parentid.id);
-                if (parentid != null)
+                Logger.WriteStringLog("deleteAFile:" + driveid + " " + item.id);
+                if (item != null)
                     {
                         Logger.WriteStringLog("deleteAFile:parent id is not null");
-                        string requestpath = string.Format("/sites/{0}/drives/{2}/items/{1}", siteid, parentid.id, driveid);
-                        RestRequest request1 = new RestRequest(requestpath, Method.DELETE);
-                        Logger.WriteStringLog("Request:" + requestpath + request1.Method + " ");
-                        request1 = SharePointContextUser.AddHeaderValus(request1, token);
-                        IRestResponse response = SharePointContextUser.Login(token).Execute(request1);
+                        string requestpath = string.Format("/sites/{0}/drives/{2}/items/{1}", siteid, item.id, driveid);
+                        RestRequest request = new RestRequest(requestpath, Method.DELETE);
+                        Logger.WriteStringLog("Request:" + requestpath + request.Method + " ");
+                        request = SharePointContextUser.AddHeaderValus(request, token);
+                        IRestResponse response = SharePointContextUser.Login(token).Execute(request);
                         Logger.WriteStringLog("deleteAFile:Response" + response.Content);
                         JToken t;
                         if(response != null && !string.IsNullOrEmpty(response.Content) && JObject.Parse(response.Content).TryGetValue("error", out t))
@@ -1737,12 +1737,12 @@ namespace WindowsFormsApplication1
             try
             {
                 Logger.WriteStringLog("checkIn:" + driveid + " " + path + " " + siteid + "  ");
-                Child parentid = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
+                Child item = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
                 Logger.WriteStringLog("checkIn:" + driveid + " " + path + " " + siteid + "  ");
-                if (parentid != null)
+                if (item != null)
                     {
 
-                    string url = string.Format("/sites/{0}/drives/{2}/items/{1}/checkin", siteid, parentid.id, driveid);
+                    string url = string.Format("/sites/{0}/drives/{2}/items/{1}/checkin", siteid, item.id, driveid);
                     RestRequest request = new RestRequest(url, Method.POST);
                     request = SharePointContextUser.AddHeaderValus(request, token);
                     Logger.WriteStringLog("Request:" + url + request.Method + " ");
@@ -1818,12 +1818,12 @@ namespace WindowsFormsApplication1
             try
             {
                 Logger.WriteStringLog("checkOut:" + driveid + " " + siteid + "  " + path);
-                Child parentid = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
-                if (parentid != null)
+                Child item = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
+                if (item != null)
                 {
                     // This URL is relative to the drive alone, with no site segment, unlike the
                     // other item calls in this class.
-                    string url = string.Format( "/drives/{0}/items/{1}/checkout", driveid, parentid.id);
+                    string url = string.Format( "/drives/{0}/items/{1}/checkout", driveid, item.id);
                     RestRequest request = new RestRequest(url, Method.POST);
                     Logger.WriteStringLog("Request:" + url + request.Method + " ");
                     request = SharePointContextUser.AddHeaderValus(request, token);
@@ -2011,15 +2011,15 @@ namespace WindowsFormsApplication1
         public static Versions getVersionHistory(string driveid, string siteid, string path, string token, string siteweburl, string driveweburl)
         {
             Logger.WriteStringLog("getVersionHistory:"+ driveid + " " + path + " " + siteid + "  ");
-            Child parentid = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
-            if (parentid != null)
+            Child item = GetItemId(driveid, path, siteid, token, siteweburl, driveweburl);
+            if (item != null)
             {
 
-                string requestpath = string.Format("/sites/{0}/drives/{2}/items/{1}/versions", siteid, parentid.id, driveid);
-                RestRequest request1 = new RestRequest(requestpath, Method.GET);
-                request1 = SharePointContextUser.AddHeaderValus(request1, token);
-                Logger.WriteStringLog("Request:" + requestpath + request1.Method + " ");
-                IRestResponse response = SharePointContextUser.Login2(token).Execute(request1);
+                string requestpath = string.Format("/sites/{0}/drives/{2}/items/{1}/versions", siteid, item.id, driveid);
+                RestRequest request = new RestRequest(requestpath, Method.GET);
+                request = SharePointContextUser.AddHeaderValus(request, token);
+                Logger.WriteStringLog("Request:" + requestpath + request.Method + " ");
+                IRestResponse response = SharePointContextUser.Login2(token).Execute(request);
                 Logger.WriteStringLog("getVersionHistory:Response" + response.Content);
                 // This fetches only the first page of versions returned by the service.
                 return JsonConvert.DeserializeObject<Versions>(response.Content);
