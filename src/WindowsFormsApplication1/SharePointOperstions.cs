@@ -1402,7 +1402,7 @@ namespace WindowsFormsApplication1
                 // appended to form the item path.
                 if (Path.GetFileName(pathToUpload) != fileName)
                 {
-                    itemPath = pathToUpload + "/" + Path.GetFileName(path);
+                    itemPath = pathToUpload + "/" + fileName;
                 }
                 Child fil = GetItemId(driveid, itemPath, siteid, token, siteweburl, driveweburl);
 
